@@ -354,7 +354,7 @@ public class MoveTest : MonoBehaviour,IPathListener
         {
             pathData.path.RemoveAt(0);
         }
-        if (_objectState == ObjectState.requestMove)
+        if (_objectState == ObjectState.requestMove || _objectState == ObjectState.MovingUseMouse)
         {
             _objectState = ObjectState.Moving;
         }

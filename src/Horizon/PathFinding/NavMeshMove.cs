@@ -109,7 +109,7 @@ namespace Horizon.PathFinding{
                 }
             }
             else if (_objectState == ObjectState.FinishOther) {
-                MoveTo(_currentWayPoint.GetPosition(), true);
+                MoveTo(_currentWayPoint.GetPosition(), false);
                 return;
             }
         }

@@ -54,7 +54,7 @@ namespace Horizon.PathFinding{
 
         /// <summary>
         /// Runs synchronously on the caller's thread. It shares the same solver instances as the
-        /// worker thread.
+        /// worker thread; Request is synchronized, so the two never search at once.
         /// </summary>
         public void RequestPath(PathRequestData requestData) {
             Request(requestData);
@@ -81,6 +81,7 @@ namespace Horizon.PathFinding{
         /// never left waiting. Results are always delivered through the listener, not the return
         /// value.
         /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         bool Request(PathRequestData requestData) {
             if (requestData == null) {
                 Debug.LogError("requestData should not be null");

@@ -325,16 +325,13 @@ namespace Horizon.PathFinding
 			return true;
 		}
 
-        /// <summary>
-        /// blockDic is not cleared here while _blockList is, so a block added again with an old ID
-        /// is skipped.
-        /// </summary>
         public void Clear()
         {
             gridDic.Clear();
             pointNetDic.Clear();
             portalDic.Clear();
             portalLineDic.Clear();
+            blockDic.Clear();
 
             _gridList.Clear();
             _portalList.Clear();

@@ -1,0 +1,123 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using Horizon.PathFinding;
+using Xunit;
+using Vector3 = Horizon.PathFinding.Vector3;
+
+[Collection("World")]
+public class MoverTests
+{
+    static void Frames(NavMeshMove mover, NavMeshMove other, System.Func<bool> done)
+    {
+        for (int i = 0; i < 2000 && !done(); i++)
+        {
+            mover.Update(1 / 30f);
+            if (other != null)
+            {
+                other.Update(1 / 30f);
+            }
+            Thread.Sleep(1);
+        }
+    }
+
+    [Fact]
+    public void NavMeshMoveWalksToItsTargetOnTheCellHeights()
+    {
+        Scene.Load();
+        NavMeshMove mover = new NavMeshMove();
+        int ended = 0;
+        mover.Start(new Vector3(1, 0, 3.2f), false, false, 0, 4);
+        mover.MoveTo(new Vector3(9, 0, 3), false);
+        mover.EndMoveHandler = arrived => ended++;
+        float highest = 0;
+        Frames(mover, null, () => { highest = System.Math.Max(highest, mover.position.y); return mover.GetObjectState() == ObjectState.Wait; });
+
+        Assert.Equal(1, ended);
+        Assert.True(Scene.Distance(mover.position, 9, 3) < 0.7f);
+        Assert.Equal(0.25f, highest);
+        Assert.Equal(0f, mover.position.y);
+    }
+
+    [Fact]
+    public void AvoidingMoversNeverShareACellAndABlockedOneThinksAndAsksAgain()
+    {
+        Scene.Load();
+        NavMeshMove mover = new NavMeshMove();
+        NavMeshMove other = new NavMeshMove();
+        mover.Start(new Vector3(21.5f, 0, 17), false, true, 0, 2);
+        mover.MoveTo(new Vector3(37, 0, 17), false);
+        int thinking = 0;
+        int asked = NavMeshMove.count;
+        Frames(mover, other, () =>
+        {
+            if (mover.position.x > 25 && !other.isEnable)
+            {
+                // Steps in ahead of the mover once it is on its way, and leaves after a while.
+                other.Start(new Vector3(31, 0, 17), false, true, 0, 2);
+            }
+            if (mover.GetObjectState() == ObjectState.Think && ++thinking == 10)
+            {
+                Assert.True(NavMeshMove.count > asked + 3);
+                other.MoveTo(new Vector3(31, 0, 7), false);
+            }
+            Assert.NotSame(Scene.CellAt(mover.position.x, mover.position.z), other.isEnable ? Scene.CellAt(other.position.x, other.position.z) : null);
+            return thinking > 10 && mover.GetObjectState() == ObjectState.Wait;
+        });
+
+        Assert.True(Scene.Distance(mover.position, 37, 17) < 0.7f);
+        Assert.True(Scene.CellAt(37, 17).isIn);
+        Assert.False(Scene.CellAt(21, 17).isIn);
+    }
+
+    [Fact]
+    public void NavigationLineAnswersWaypointQueries()
+    {
+        Scene.Load();
+        NavigationLine line = NavigationLine.GetInstance();
+        WayPoint first = line.RequestPosition(1, null, new Vector3(27, 0, 4));
+        Assert.Equal(1, first.id);
+        Assert.Contains(line.RequestPosition(1, first, first.position).id, new short[] { 2, 4 });
+        WayPoint third = line.RequestWayPoint(1, 3);
+        Assert.Equal(new[] { 35f, 13f }, new[] { third.position.x, third.position.z });
+
+        List<Vector3> path = line.RequestPath(1, first, third);
+        Assert.Equal(3, path.Count);
+        Assert.Same(first.position, path[0]);
+        Assert.Same(third.position, path[2]);
+        Assert.Same(third.position, line.RequestPath(1, null, third).Single());
+    }
+
+    [Fact]
+    public void DynamicBlockHoldsItsLeadingEdgeFreesWhatItLeavesAndWorldKeepsIt()
+    {
+        Scene.Load();
+        DynamicBlock block = new DynamicBlock();
+        block.Init(new BlockData { id = 5, position = new Vector3(23, 0, 13), halfWidth = 1, halfLength = 1 });
+        block.InitPos(new Vector3(33, 0, 13), new Vector3(23, 0, 13));
+        World.GetInstance().AddBlock(block);
+        Assert.Same(block, World.GetInstance().GetBlock(5));
+
+        // Three frames bring the right edge into x 24..26, thirty to x 30..32.
+        for (int i = 0; i < 30; i++)
+        {
+            block.Update(1 / 30f);
+            if (i == 2)
+            {
+                Assert.True(Scene.CellAt(25, 13).isIn && Scene.CellAt(25, 15).isIn);
+                Assert.False(Scene.CellAt(27, 13).isIn);
+            }
+        }
+        Assert.False(Scene.CellAt(25, 13).isIn);
+        Assert.True(Scene.CellAt(29, 13).isIn && Scene.CellAt(31, 13).isIn);
+
+        World.GetInstance().RemoveBlock(5);
+        Assert.Null(World.GetInstance().GetBlock(5));
+        World.GetInstance().AddBlock(block);
+        Scene.Load();
+        DynamicBlock again = new DynamicBlock();
+        again.Init(new BlockData { id = 5, position = new Vector3(3, 0, 13) });
+        World.GetInstance().AddBlock(again);
+        Assert.Same(again, World.GetInstance().GetBlock(5));
+    }
+}
