@@ -91,6 +91,26 @@ public class ComponentTests
     }
 
     [Fact]
+    public void MoveTestWhoseNextPointIsHeldWaitsAndAsksForAnotherWay()
+    {
+        Scene.Load();
+        MoveTest move = Scene.Add<MoveTest>(3, 1, 3);
+        move.IsUseMouse = true;
+        move.canAvoidObject = true;
+        move.mouseGO = new GameObject().transform;
+        move.gameObject.SendMessage("Start");
+        Scene.RunUntil(() => false, 2, move);
+        Click(15, 3, move);
+        PathData first = move.pathData;
+        Horizon.PathFinding.Vector3 next = first.path[1];
+        Cell held = Scene.CellAt(next.x, next.z);
+        held.SetIsIn(true);
+        Assert.True(Scene.RunUntil(() => Near(move, 15, 3), 600, move));
+        Assert.NotSame(first, move.pathData);
+        Assert.True(held.isIn);
+    }
+
+    [Fact]
     public void DynimicBlocksDrivesItsBlockBetweenTheMarkers()
     {
         Scene.Load();

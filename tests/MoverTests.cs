@@ -31,7 +31,12 @@ public class MoverTests
         mover.MoveTo(new Vector3(9, 0, 3), false);
         mover.EndMoveHandler = arrived => ended++;
         float highest = 0;
-        Frames(mover, null, () => { highest = System.Math.Max(highest, mover.position.y); return mover.GetObjectState() == ObjectState.Wait; });
+        Frames(mover, null, () =>
+        {
+            highest = System.Math.Max(highest, mover.position.y);
+            Assert.True(mover.GetObjectState() != ObjectState.Moving || mover.GetNormal().x > 0.99f);
+            return mover.GetObjectState() == ObjectState.Wait;
+        });
 
         Assert.Equal(1, ended);
         Assert.True(Scene.Distance(mover.position, 9, 3) < 0.7f);
