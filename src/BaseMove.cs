@@ -49,6 +49,7 @@ public class BaseMove : MonoBehaviour {
 
 	// Update is called once per frame
 	void Update () {
+
         UseMouse();
         _moveController.Update(Time.deltaTime);
 		// Position stays null until StartCor has run, so the transform is left alone for the first
