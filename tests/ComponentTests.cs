@@ -16,6 +16,21 @@ public class ComponentTests
         Input.mouseButtonDown = false;
     }
 
+    /// <summary>
+    /// A loaded scene with a started MoveTest that follows clicks and keeps out of held cells.
+    /// </summary>
+    static MoveTest ClickedMoveTest(float x, float z)
+    {
+        Scene.Load();
+        MoveTest move = Scene.Add<MoveTest>(x, 1, z);
+        move.IsUseMouse = true;
+        move.canAvoidObject = true;
+        move.mouseGO = new GameObject().transform;
+        move.gameObject.SendMessage("Start");
+        Scene.RunUntil(() => false, 2, move);
+        return move;
+    }
+
     static bool Near(MonoBehaviour component, float x, float z)
     {
         UnityEngine.Vector3 p = component.transform.position;
@@ -71,13 +86,7 @@ public class ComponentTests
     [Fact]
     public void MoveTestWalksToTheClickedPointAndTheArrowKeyMovesIt()
     {
-        Scene.Load();
-        MoveTest move = Scene.Add<MoveTest>(5, 1, 13);
-        move.IsUseMouse = true;
-        move.canAvoidObject = true;
-        move.mouseGO = new GameObject().transform;
-        move.gameObject.SendMessage("Start");
-        Scene.RunUntil(() => false, 2, move);
+        MoveTest move = ClickedMoveTest(5, 13);
         Click(15, 13, move);
         Assert.True(Scene.RunUntil(() => Near(move, 15, 13), 300, move));
         Assert.Equal(15f, move.mouseGO.position.x);
@@ -93,13 +102,7 @@ public class ComponentTests
     [Fact]
     public void MoveTestWhoseNextPointIsHeldWaitsAndAsksForAnotherWay()
     {
-        Scene.Load();
-        MoveTest move = Scene.Add<MoveTest>(3, 1, 3);
-        move.IsUseMouse = true;
-        move.canAvoidObject = true;
-        move.mouseGO = new GameObject().transform;
-        move.gameObject.SendMessage("Start");
-        Scene.RunUntil(() => false, 2, move);
+        MoveTest move = ClickedMoveTest(3, 3);
         Click(15, 3, move);
         PathData first = move.pathData;
         Horizon.PathFinding.Vector3 next = first.path[1];
