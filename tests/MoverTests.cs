@@ -44,6 +44,52 @@ public class MoverTests
         Assert.Equal(0f, mover.position.y);
     }
 
+    /// <summary>
+    /// Sends the mover to (x, 0, z) and runs frames until it has answered and ended in Wait.
+    /// </summary>
+    static void SendAndWait(NavMeshMove mover, float x, float z)
+    {
+        mover.MoveTo(new Vector3(x, 0, z), false);
+        Frames(mover, null, () => mover.GetObjectState() == ObjectState.Wait);
+        Assert.Equal(ObjectState.Wait, mover.GetObjectState());
+    }
+
+    [Fact]
+    public void AMoverWithNowhereToGoWaitsWhereItStandsAndStillWalksLater()
+    {
+        Scene.Load();
+        NavMeshMove mover = new NavMeshMove();
+        int ended = 0;
+        mover.Start(new Vector3(7, 0, 7), false, true, 0, 4);
+        SendAndWait(mover, -50, 7);
+        Assert.Equal(new[] { 7f, 7f }, new[] { mover.position.x, mover.position.z });
+
+        mover.EndMoveHandler = arrived => ended++;
+        SendAndWait(mover, 7, 7);
+        Assert.Equal(1, ended);
+        Assert.Equal(new[] { 7f, 7f }, new[] { mover.position.x, mover.position.z });
+
+        SendAndWait(mover, 7, 15);
+        Assert.True(Scene.Distance(mover.position, 7, 15) < 0.7f);
+    }
+
+    [Fact]
+    public void ARequestAcrossHeldPortalsIsAnsweredNullAndTheMoverCrossesOnceTheyAreFree()
+    {
+        Scene.Load();
+        NavMeshMove mover = new NavMeshMove();
+        mover.Start(new Vector3(15, 0, 7), false, false, 0, 4);
+        Scene.CellAt(19, 5).SetIsIn(true);
+        Scene.CellAt(19, 15).SetIsIn(true);
+        SendAndWait(mover, 25, 7);
+        Assert.Equal(new[] { 15f, 7f }, new[] { mover.position.x, mover.position.z });
+
+        Scene.CellAt(19, 5).SetIsIn(false);
+        Scene.CellAt(19, 15).SetIsIn(false);
+        SendAndWait(mover, 25, 7);
+        Assert.True(Scene.Distance(mover.position, 25, 7) < 0.7f);
+    }
+
     [Fact]
     public void AvoidingMoversNeverShareACellAndABlockedOneThinksAndAsksAgain()
     {

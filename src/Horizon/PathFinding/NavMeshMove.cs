@@ -156,6 +156,12 @@ namespace Horizon.PathFinding{
                 return;
             }
 
+            // An answer of null or of no points leaves nothing to walk.
+            if (pathData.path.Count == 0) {
+                EndMove();
+                return;
+            }
+
             CalDirection(deltaTime);
             if (!MoveToDestination(deltaTime)) {
                 return;
@@ -234,6 +240,10 @@ namespace Horizon.PathFinding{
         /// every grid counts as free.
         /// </summary>
         protected bool CanMoveToNextCell() {
+            // A zero direction (the mover stands on its waypoint) has no cell ahead to probe.
+            if (_direction.SquareLength() == 0) {
+                return true;
+            }
             Vector3 temp = Vector3.Create();
             Vector3 direction = _direction * (_currentGrid.cellLength * 1.4f);
             Vector3 tempPosition = position + direction;
@@ -246,8 +256,6 @@ namespace Horizon.PathFinding{
                 return true;
             }
             Cell nextCell = currentGrid.GetCell(temp);
-            // With a zero direction the probe never leaves the current cell, so this loop would
-            // not end.
             while(nextCell == _currentCell) {
                 tempPosition = temp + direction;
                 temp.Clone(tempPosition);

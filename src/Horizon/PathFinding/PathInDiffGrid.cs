@@ -37,8 +37,10 @@ namespace Horizon.PathFinding{
         bool Result(Grid fromGrid, Grid toGrid, PathRequestData requestData, Portal fromPortal, Portal toPortal) {
             // A null parent on the end portal means the search reached no chain back to the start.
             if (toPortal.parent == null) {
+                if (requestData.pathListener != null) {
+                    requestData.pathListener.OnPathCallback(null);
+                }
                 Clear();
-                requestData.Clear();
                 Debug.LogError("path is null  :   " + toPortal.parent);
                 return false;
             }
