@@ -9,8 +9,8 @@ using Vector3 = UnityEngine.Vector3;
 
 /// <summary>
 /// Plays Unity's part for the components: writes the map, builds the scene as the inspector would,
-/// runs 16 seconds of frames at FPS's target rate with scripted clicks and an arrow key, and prints
-/// what happens.
+/// runs 16 seconds of frames at FPS's target rate with an arrow key and one click for each clicked
+/// character, and prints what happens.
 /// </summary>
 public static class Program
 {
@@ -47,7 +47,6 @@ public static class Program
         main.portalMeshList.Add(1);
         main.pointNetList.Add(1);
         BaseMove clicked = Create(15, 0, 15).AddComponent<BaseMove>();
-        clicked.IsUseMouse = true;
         BaseMove patrol = Create(27, 0, 7).AddComponent<BaseMove>();
         patrol.IsNavLine = true;
         patrol.canAvoidObject = true;
@@ -55,7 +54,6 @@ public static class Program
         MoveTest moveTest = Create(5, 1, 13).AddComponent<MoveTest>();
         moveTest.mouseGO = Create(0, 0, 0).transform;
         moveTest.canAvoidObject = true;
-        moveTest.IsUseMouse = true;
         DynimicBlocks block = Create(5, 0, 3).AddComponent<DynimicBlocks>();
         block.dynimicBlockID = 1;
         block.halfWidth = 1;
@@ -83,12 +81,14 @@ public static class Program
             }
             Time.deltaTime = 1f / rate;
             Time.realtimeSinceStartup = (float)clock.Elapsed.TotalSeconds;
-            // A click at world (15, 13) after 1 s, one at (31, 17) in grid 2 after 4 s, and the left
-            // arrow held from 7 s to 8 s.
+            // The left arrow held for the first second, then a click at world (15, 13) after 1 s
+            // for the MoveTest and one at (31, 17) in grid 2 after 4 s for the clicked BaseMove.
+            moveTest.IsUseMouse = frame < 4 * rate;
+            clicked.IsUseMouse = !moveTest.IsUseMouse;
             Input.mouseButtonDown = frame == rate || frame == 4 * rate;
             Input.mousePosition = frame < 4 * rate ? new Vector3(15, 13, 0) : new Vector3(31, 17, 0);
             Input.heldKeys.Clear();
-            if (frame > 7 * rate && frame <= 8 * rate)
+            if (frame <= rate)
             {
                 Input.heldKeys.Add(KeyCode.LeftArrow);
             }
