@@ -66,7 +66,7 @@ public class BaseMove : MonoBehaviour {
 
     /// <summary>
     /// Moves two units per second along one axis, then eases the height towards one unit above the
-    /// cell surface. GetGrid returns null off every grid, and that is not checked here.
+    /// cell surface; off every grid only the move is made.
     /// </summary>
     private void UseKey()
     {
@@ -97,7 +97,7 @@ public class BaseMove : MonoBehaviour {
             // A rate of 10 * deltaTime, e.g. 10 * 0.033 = 0.33 at 30 fps, closes about a third of
             // the height gap each frame.
             Grid grid = World.GetInstance().GetGrid(pos);
-            Cell cell = grid.GetCell(pos);
+            Cell cell = grid == null ? null : grid.GetCell(pos);
             if (cell != null)
             {
                 float height = cell.GetHeight(pos);

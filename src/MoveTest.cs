@@ -56,7 +56,7 @@ public class MoveTest : MonoBehaviour,IPathListener
     private void InitCurrentCell(Horizon.PathFinding.Vector3 position)
     {
         Grid grid = World.GetInstance().GetGrid(position);
-        _currentCell = grid.GetCell(position);
+        _currentCell = grid == null ? null : grid.GetCell(position);
         if (canAvoidObject)
         {
             if (_currentCell != null)
@@ -114,7 +114,7 @@ public class MoveTest : MonoBehaviour,IPathListener
         {
             Horizon.PathFinding.Vector3 pos = new Horizon.PathFinding.Vector3(transform.position.x, transform.position.y, transform.position.z);
             Grid grid = World.GetInstance().GetGrid(pos);
-            Cell cell = grid.GetCell(pos);
+            Cell cell = grid == null ? null : grid.GetCell(pos);
             if (cell != null)
             {
                 float height = cell.GetHeight(pos);
@@ -337,12 +337,15 @@ public class MoveTest : MonoBehaviour,IPathListener
     }
 
     /// <summary>
-    /// A null result means no path; only the request is freed.
+    /// A null result means no path: the request is freed, and the mover idles two seconds and then
+    /// waits, so a patrol asks again.
     /// </summary>
     public void OnPathCallback(PathData data)
     {
         if (data == null)
         {
+            _objectState = ObjectState.Idle;
+            StartCoroutine(IdleCor(2));
             _pathRequestData.Clear();
             return;
         }

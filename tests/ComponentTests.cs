@@ -93,10 +93,28 @@ public class ComponentTests
         Assert.True(Scene.CellAt(15, 13).isIn);
 
         float x = move.transform.position.x;
+        MoveTest off = Scene.Add<MoveTest>(-10, 1, 5);
         Input.heldKeys.Add(KeyCode.LeftArrow);
-        Scene.RunUntil(() => false, 30, move);
+        Scene.RunUntil(() => false, 30, move, off);
         Input.heldKeys.Clear();
         Assert.Equal(x - 2, move.transform.position.x, 3);
+        Assert.Equal(-12f, off.transform.position.x, 3);
+    }
+
+    [Fact]
+    public void APatrollingMoveTestAnsweredNullAsksAgain()
+    {
+        Scene.Load();
+        MoveTest move = Scene.Add<MoveTest>(15, 1, 7);
+        move.IsNavLine = true;
+        // Its nearest waypoint lies in grid 2, past the two held portals of grid 1.
+        Scene.CellAt(19, 5).SetIsIn(true);
+        Scene.CellAt(19, 15).SetIsIn(true);
+        move.gameObject.SendMessage("Start");
+        Scene.RunUntil(() => false, 5, move);
+        Scene.CellAt(19, 5).SetIsIn(false);
+        Scene.CellAt(19, 15).SetIsIn(false);
+        Assert.True(Scene.RunUntil(() => move.transform.position.x > 21, 600, move));
     }
 
     [Fact]
