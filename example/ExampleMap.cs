@@ -4,8 +4,9 @@ using Horizon.PathFinding;
 /// <summary>
 /// Writes the example's map under Application.dataPath with MapFileStorage, as a map editor would:
 /// grids 1 (x 0..20) and 2 (x 20..40), both z 0..20 in cells of 2; a wall of blocked cells at
-/// x 10..12 in grid 1 with a gap at z 16..18; a raised cell in each grid; portal mesh 1 with
-/// portals 1, 3 in grid 1 and 2, 4 in grid 2; point net 1, a ring of four waypoints in grid 2.
+/// x 10..12 in grid 1 with a gap at z 16..18; a hole (no cell) at x 0..2, z 18..20 in grid 1; a
+/// raised cell in each grid; portal mesh 1 with portals 1, 3 in grid 1 and 2, 4 in grid 2; point
+/// net 1, a ring of four waypoints in grid 2.
 /// </summary>
 public static class ExampleMap
 {
@@ -43,6 +44,10 @@ public static class ExampleMap
         {
             for (short j = 0; j < 10; j++)
             {
+                if (wall && i == 0 && j == 9)
+                {
+                    continue;
+                }
                 CellData cell = new CellData { indexXInGrid = i, indexZInGrid = j, isBlocked = IsBlocked(wall, i, j) };
                 // Side bit k is open to each existing, unblocked neighbour in direction k.
                 for (int k = 0; k < 8; k++)
@@ -69,6 +74,6 @@ public static class ExampleMap
 
     static bool IsBlocked(bool wall, int i, int j)
     {
-        return wall && i == 5 && j != 8;
+        return wall && (i == 5 && j != 8 || i == 0 && j == 9);
     }
 }

@@ -60,8 +60,11 @@ public class MoverTests
         Scene.Load();
         NavMeshMove mover = new NavMeshMove();
         int ended = 0;
+        bool reached = true;
         mover.Start(new Vector3(7, 0, 7), false, true, 0, 4);
+        mover.EndMoveHandler = arrived => reached = arrived;
         SendAndWait(mover, -50, 7);
+        Assert.False(reached);
         Assert.Equal(new[] { 7f, 7f }, new[] { mover.position.x, mover.position.z });
 
         mover.EndMoveHandler = arrived => ended++;
@@ -71,6 +74,12 @@ public class MoverTests
 
         SendAndWait(mover, 7, 15);
         Assert.True(Scene.Distance(mover.position, 7, 15) < 0.7f);
+
+        // Sent off every grid on its way, it stops rather than going on to its old target.
+        mover.MoveTo(new Vector3(7, 0, 5), false);
+        Frames(mover, null, () => mover.position.z < 13);
+        SendAndWait(mover, -50, 7);
+        Assert.True(mover.position.z > 11);
     }
 
     [Fact]
@@ -170,5 +179,31 @@ public class MoverTests
         again.Init(new BlockData { id = 5, position = new Vector3(3, 0, 13) });
         World.GetInstance().AddBlock(again);
         Assert.Same(again, World.GetInstance().GetBlock(5));
+    }
+
+    [Fact]
+    public void ABlockWhoseSideSpansTwoGridsHoldsOnlyTheRowsItCovers()
+    {
+        Scene.Load();
+        // Grid 3 lies above grid 1, at z 20..40.
+        GridData data = new GridData { id = 3, positionInWorld = new Vector3(0, 0, 20), precisionX = 10, precisionZ = 10, cellPrecision = 4, cellHalfLength = 1, heightTop = 20, heightBottom = -5 };
+        for (int i = 0; i < 100; i++)
+        {
+            data.cellList.Add(new CellData { indexXInGrid = (short)(i / 10), indexZInGrid = (short)(i % 10) });
+        }
+        Grid grid = new Grid();
+        grid.Init(data);
+        World.GetInstance().SetGrid(grid);
+
+        // Both blocks cover z 19..21; the one at 17 moves left, the one at 3 right.
+        foreach (float x in new[] { 17f, 3f })
+        {
+            DynamicBlock block = new DynamicBlock();
+            block.Init(new BlockData { position = new Vector3(x, 0, 20), halfWidth = 1, halfLength = 1 });
+            block.InitPos(new Vector3(10, 0, 20), new Vector3(x, 0, 20));
+            block.Update(1 / 30f);
+        }
+        Assert.True(Scene.CellAt(15, 19).isIn && Scene.CellAt(15, 21).isIn && Scene.CellAt(5, 19).isIn && Scene.CellAt(5, 21).isIn);
+        Assert.False(Scene.CellAt(15, 17).isIn || Scene.CellAt(5, 17).isIn);
     }
 }

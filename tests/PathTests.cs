@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Threading.Tasks;
 using Horizon.PathFinding;
 using Xunit;
 using Vector3 = Horizon.PathFinding.Vector3;
@@ -39,6 +40,11 @@ public class PathTests
 
         Assert.Null(Listener.Request(50, 50, 3, 3, false).data);
         Assert.Null(Listener.Request(3, 3, 50, 50, true, true).data);
+
+        // From the hole in grid 1 into grid 2 the start leg fails, and the listener hears it once.
+        Listener hole = Listener.Request(1, 19, 31, 11, false);
+        Assert.Null(hole.data);
+        Assert.Equal(1, hole.calls);
     }
 
     [Fact]
@@ -57,6 +63,37 @@ public class PathTests
         Assert.DoesNotContain(around.path, p => p.x == 21 && p.z == 5);
         Assert.Contains(around.path, p => p.x == 21 && p.z == 15);
         Scene.CellAt(21, 5).SetIsIn(false);
+    }
+
+    [Fact]
+    public void PStarFindsTheShortestChainAndClosesAHeldPortalUnexpanded()
+    {
+        // Portal k stands at (x[k], 0, z[k]) and links to links[k]. Portal 2 is first seen from 4,
+        // then reached shorter from 6 while still open; the shortest chain to 3 runs through it.
+        int[] x = { 1, 7, 8, 11, 6, 12, 8 };
+        int[] z = { 5, 7, 7, 2, 12, 1, 10 };
+        int[][] links = { new[] { 4, 6 }, new[] { 3 }, new[] { 1 }, new int[0], new[] { 1, 2 }, new[] { 3 }, new[] { 2, 5 } };
+        Portal[] portals = new Portal[7];
+        for (int k = 0; k < 7; k++)
+        {
+            portals[k] = new Portal { id = 100 + k, position = new Vector3(x[k], 0, z[k]) };
+        }
+        for (int k = 0; k < 7; k++)
+        {
+            portals[k].neighbors.AddRange(links[k].Select(n => portals[n]));
+        }
+        Assert.True(new PStar().Calculate(portals[0], portals[3]));
+        System.Collections.Generic.List<int> chain = new System.Collections.Generic.List<int>();
+        for (Portal p = portals[3]; p != null; p = p.parent)
+        {
+            chain.Add(p.id);
+        }
+        Assert.Equal(new[] { 103, 101, 102, 106, 100 }, chain);
+
+        // A held real portal at the head of the open list is closed, not spun on.
+        portals[0].isIn = true;
+        Task<bool> search = Task.Run(() => new PStar().Calculate(portals[0], portals[3]));
+        Assert.True(search.Wait(5000));
     }
 
     [Fact]

@@ -88,12 +88,14 @@ public static class Scene
 public class Listener : IPathListener
 {
     public PathData data;
+    public int calls;
     public int thread;
     public ManualResetEvent answered = new ManualResetEvent(false);
 
     public void OnPathCallback(PathData data)
     {
         this.data = data;
+        calls++;
         thread = Thread.CurrentThread.ManagedThreadId;
         answered.Set();
     }

@@ -243,7 +243,7 @@ namespace Horizon.PathFinding
             // Sub-cell sample key, e.g. precision 4 with (2,1) gives 9; missing samples fall back
             // to the grid height.
             Int16 formationKey = (Int16)(indexX * _parentGrid.cellPrecision + indexY);
-            if (_cellData.hightDic.ContainsKey(formationKey))
+            if (indexY < _parentGrid.cellPrecision && _cellData.hightDic.ContainsKey(formationKey))
             {
                 return _cellData.hightDic[formationKey];
             }

@@ -146,7 +146,7 @@ namespace Horizon.PathFinding
                 }
                 else
                 {
-                    SetCellsIsIn1(afterMove, _leftTopIndexPair.y, _leftBottomGrid.precisionZ, _leftBottomIndexPair.x, _leftBottomGrid);
+                    SetCellsIsIn1(afterMove, _leftBottomIndexPair.y, _leftBottomGrid.precisionZ, _leftBottomIndexPair.x, _leftBottomGrid);
                     if (_leftTopGrid != null)
                     {
                         SetCellsIsIn1(afterMove, 0, _leftTopIndexPair.y, _leftBottomIndexPair.x, _leftTopGrid);
@@ -190,7 +190,7 @@ namespace Horizon.PathFinding
                 }
                 else
                 {
-                    SetCellsIsIn1(afterMove, _rightTopIndexPair.y, _rightBottomGrid.precisionZ, _rightBottomIndexPair.x, _rightBottomGrid);
+                    SetCellsIsIn1(afterMove, _rightBottomIndexPair.y, _rightBottomGrid.precisionZ, _rightBottomIndexPair.x, _rightBottomGrid);
                     if (_rightTopGrid != null)
                     {
                         SetCellsIsIn1(afterMove, 0, _rightTopIndexPair.y, _rightBottomIndexPair.x, _rightTopGrid);

@@ -6,7 +6,8 @@ namespace Horizon.PathFinding{
     /// <summary>
     /// Moves a character along a path that is requested asynchronously. The state machine runs
     /// requestMove, then Moving, then Wait or Think. Patrol mode uses requestMoveNavLine, DoOther
-    /// and FinishOther. OnPathCallback runs on the path thread, while Update runs on the game loop.
+    /// and FinishOther. OnPathCallback runs on the path thread, while Update runs on the game loop;
+    /// the two, and MoveTo, are synchronized, so a callback never lands in the middle of a frame.
     /// </summary>
     public class NavMeshMove : IPathListener
     {
@@ -84,6 +85,7 @@ namespace Horizon.PathFinding{
             }
         }
 
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         public void Update(float deltaTime) {
             NavLine();
             Move(deltaTime);
@@ -127,6 +129,7 @@ namespace Horizon.PathFinding{
         /// Every request, including a patrol leg, is queued to the background thread. The state
         /// stays "request" until the callback moves it on.
         /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         public void MoveTo(Vector3 toPosition, bool navLine) {
             count++;
             _toPosition = toPosition;
@@ -156,9 +159,9 @@ namespace Horizon.PathFinding{
                 return;
             }
 
-            // An answer of null or of no points leaves nothing to walk.
+            // An answer of null or of no points leaves nothing to walk, and the move ends unarrived.
             if (pathData.path.Count == 0) {
-                EndMove();
+                EndMove(false);
                 return;
             }
 
@@ -286,7 +289,7 @@ namespace Horizon.PathFinding{
             result.Clear();
         }
 
-        public void EndMove() {
+        public void EndMove(bool arrived = true) {
             if (_objectState == ObjectState.DoOther) {
                 _objectState = ObjectState.FinishOther;
             } else {
@@ -295,7 +298,7 @@ namespace Horizon.PathFinding{
             pathData.path.Clear();
             if (EndMoveHandler != null) {
                 // The handler is one-shot and is cleared after it fires.
-                EndMoveHandler(true);
+                EndMoveHandler(arrived);
                 EndMoveHandler = null;
             }
         }
@@ -312,6 +315,7 @@ namespace Horizon.PathFinding{
             }
         }
 
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         public void OnPathCallback(PathData result) {
             if (!IsResultValid(result)) {
                 return;
@@ -340,12 +344,14 @@ namespace Horizon.PathFinding{
 
         protected bool IsResultValid(PathData result) {
             if (result == null) {
+                pathData.path.Clear();
                 SetMoveState();
                 _pathRequestData.Clear();
                 return false;
             }
 
             if (result.path.Count == 0) {
+                pathData.path.Clear();
                 _pathRequestData.Clear();
                 result.Clear();
                 SetMoveState();

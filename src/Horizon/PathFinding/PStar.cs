@@ -17,8 +17,8 @@ namespace Horizon.PathFinding
         private List<Portal> _closeList = new List<Portal>();
 
         /// <summary>
-        /// Returns true only when the open list drains; the list is emptied by Clear before the
-        /// check, so as written the result is always true.
+        /// Returns true when the search reached toPortal, false when no chain of free portals leads
+        /// to it.
         /// </summary>
         public bool Calculate(Portal fromPortal, Portal toPortal)
         {
@@ -29,8 +29,7 @@ namespace Horizon.PathFinding
             while (_openList.Count != 0)
             {
                 lastPortal = _openList[0];
-                // The head is removed only if it is type 1 or not occupied; an occupied non-type-1
-                // head stays at index 0 and the loop never advances.
+                // A type 1 or free head is expanded; an occupied real head is closed unexpanded.
                 if ((lastPortal.type == 1 || !lastPortal.isIn))
                 {
                     _openList.RemoveAt(0);
@@ -61,10 +60,16 @@ namespace Horizon.PathFinding
 
                     }
                 }
+                else
+                {
+                    _openList.RemoveAt(0);
+                    _closeList.Add(lastPortal);
+                }
             }
 
+            bool isReached = toPortal.isInOpenList;
             Clear();
-            if (_openList.Count != 0)
+            if (!isReached)
             {
                 return false;
             }
@@ -85,14 +90,18 @@ namespace Horizon.PathFinding
             // The line is cleared after its distance has been read, so the cost is taken before
             // any reset.
             line.Clear();
-            // Relaxation: an open neighbour is updated only on a strictly shorter distance and is
-            // not re-sorted, so its slot in the open list may become stale.
+            // Relaxation: a seen neighbour is updated only on a strictly shorter distance, and one
+            // still in the open list moves to its new slot.
             if (neighbor.isInOpenList)
             {
                 if (neighbor.distance > value)
                 {
                     neighbor.distance = value;
                     neighbor.parent = currentPortal;
+                    if (_openList.Remove(neighbor))
+                    {
+                        AddCellIntoOpenList(neighbor);
+                    }
                 }
             }
             else

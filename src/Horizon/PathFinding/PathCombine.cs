@@ -41,6 +41,7 @@ namespace Horizon.PathFinding{
                 if (_requestData.pathListener != null) {
                     _requestData.pathListener.OnPathCallback(null);
                 }
+                pathData.Clear();
                 Clear();
                 return false;
             }
@@ -48,10 +49,15 @@ namespace Horizon.PathFinding{
         }
 
         public void OnPathCallback(PathData result) {
+            // A start leg that fails is answered by Request, which sees Calculate return false.
+            if (result == null && !isFromOK) {
+                return;
+            }
             if (result == null) {
                 if (_requestData.pathListener != null) {
                     _requestData.pathListener.OnPathCallback(null);
                 }
+                pathData.Clear();
                 Clear();
                 return;
             }
@@ -59,6 +65,7 @@ namespace Horizon.PathFinding{
                 if (_requestData.pathListener != null) {
                     _requestData.pathListener.OnPathCallback(null);
                 }
+                pathData.Clear();
                 result.Clear();
                 Clear();
                 return;

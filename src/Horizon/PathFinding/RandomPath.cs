@@ -52,11 +52,11 @@ public class RandomPath : MonoBehaviour {
     }
 
 
+    // One generator for all calls: a new one per call, seeded from the clock, repeats its index.
+    private static System.Random rd = new System.Random();
+
     public Vector3 GetRandomPoint()
     {
-        // A new System.Random on each call is seeded from the clock, so calls close together can
-        // pick the same index.
-        System.Random rd = new System.Random();
         int random = rd.Next(0, randomList.Count);
 
         // Ground hits are cached by index, so each child is raycast once.

@@ -222,8 +222,8 @@ namespace Horizon.PathFinding
                 {
                     PortalLine portalLine = PortalLine.Create();
 
-                    portalLine.portal1 = portal2;
-                    portalLine.portal2 = portal1;
+                    portalLine.portal1 = portal1;
+                    portalLine.portal2 = portal2;
 
                     portalLine.path.AddRange(portalLineDic[key2].path);
                     portalLine.path.Reverse();
