@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Threading.Tasks;
 using Horizon.PathFinding;
 using Xunit;
 using Vector3 = Horizon.PathFinding.Vector3;
@@ -92,8 +91,9 @@ public class PathTests
 
         // A held real portal at the head of the open list is closed, not spun on.
         portals[0].isIn = true;
-        Task<bool> search = Task.Run(() => new PStar().Calculate(portals[0], portals[3]));
-        Assert.True(search.Wait(5000));
+        System.Threading.Thread search = new System.Threading.Thread(() => new PStar().Calculate(portals[0], portals[3])) { IsBackground = true };
+        search.Start();
+        Assert.True(search.Join(5000));
     }
 
     [Fact]
