@@ -44,7 +44,7 @@ public static class ExampleMap
         {
             for (short j = 0; j < 10; j++)
             {
-                if (wall && i == 0 && j == 9)
+                if (IsHole(wall, i, j))
                 {
                     continue;
                 }
@@ -54,7 +54,7 @@ public static class ExampleMap
                 {
                     int index = k < 4 ? k : k + 1;
                     int ni = i + index % 3 - 1, nj = j + index / 3 - 1;
-                    if (ni >= 0 && nj >= 0 && ni < 10 && nj < 10 && !IsBlocked(wall, ni, nj))
+                    if (ni >= 0 && nj >= 0 && ni < 10 && nj < 10 && !IsBlocked(wall, ni, nj) && !IsHole(wall, ni, nj))
                     {
                         cell.neighbors |= (byte)(1 << k);
                     }
@@ -74,6 +74,11 @@ public static class ExampleMap
 
     static bool IsBlocked(bool wall, int i, int j)
     {
-        return wall && (i == 5 && j != 8 || i == 0 && j == 9);
+        return wall && i == 5 && j != 8;
+    }
+
+    static bool IsHole(bool wall, int i, int j)
+    {
+        return wall && i == 0 && j == 9;
     }
 }
