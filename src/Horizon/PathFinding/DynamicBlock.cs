@@ -35,7 +35,7 @@ namespace Horizon.PathFinding
         public Vector3 Update(float deltTime)
         {
             Move(deltTime);
-            Deal();
+            MarkCells();
             return position;
         }
 
@@ -62,11 +62,11 @@ namespace Horizon.PathFinding
             }
             // Lerp by speed * deltaTime eases in, so the block slows approaching each end and
             // relies on the 0.4 threshold to turn around.
-            Vector3 tosPos = Vector3.Lerp(position, toPos , speed * deltTime);
-            position.Clone(tosPos);
+            Vector3 nextPos = Vector3.Lerp(position, toPos , speed * deltTime);
+            position.Clone(nextPos);
             Vector3 direct = toPos - position;
             _direction.Clone(direct);
-            tosPos.Clear();
+            nextPos.Clear();
             direct.Clear();
         }
 
@@ -74,7 +74,7 @@ namespace Horizon.PathFinding
         /// Releases cells now outside the footprint grown by half a cell, then marks the leading
         /// edge in the direction of motion. Only one axis edge is marked, x taking priority.
         /// </summary>
-        private void Deal()
+        private void MarkCells()
         {
             // Iterates backwards because cells are removed from the list during the loop.
             for(int i = _list.Count-1; i>=0; i--)
@@ -118,22 +118,22 @@ namespace Horizon.PathFinding
                 {
                     // Within one grid the top edge runs from the left to the right corner index on
                     // the top row.
-                    SetCellsIsIn(afterMove, _leftTopIndexPair.x, _rightTopIndexPair.x, _rightTopIndexPair.y, _rightTopGrid);
+                    SetRowCellsIsIn(afterMove, _leftTopIndexPair.x, _rightTopIndexPair.x, _rightTopIndexPair.y, _rightTopGrid);
                 }
                 else
                 {
                     // Across two grids the left grid is filled to its x precision and the right
                     // grid from 0.
-                    SetCellsIsIn(afterMove, _leftTopIndexPair.x, _leftTopGrid.precisionX, _rightTopIndexPair.y, _leftTopGrid);
+                    SetRowCellsIsIn(afterMove, _leftTopIndexPair.x, _leftTopGrid.precisionX, _rightTopIndexPair.y, _leftTopGrid);
                     if (_rightTopGrid != null)
                     {
-                        SetCellsIsIn(afterMove, 0, _rightTopIndexPair.x, _rightTopIndexPair.y, _rightTopGrid);
+                        SetRowCellsIsIn(afterMove, 0, _rightTopIndexPair.x, _rightTopIndexPair.y, _rightTopGrid);
                     }
                 }
             } 
             else if(_rightTopGrid != null)
             {
-                SetCellsIsIn(afterMove, 0, _rightTopIndexPair.x, _rightTopIndexPair.y, _rightTopGrid);
+                SetRowCellsIsIn(afterMove, 0, _rightTopIndexPair.x, _rightTopIndexPair.y, _rightTopGrid);
             }
         }
         private void LeftLine(bool afterMove)
@@ -142,20 +142,20 @@ namespace Horizon.PathFinding
             {
                 if (_leftBottomGrid == _leftTopGrid)
                 {
-                    SetCellsIsIn1(afterMove, _leftBottomIndexPair.y, _leftTopIndexPair.y, _leftBottomIndexPair.x, _leftBottomGrid);
+                    SetColumnCellsIsIn(afterMove, _leftBottomIndexPair.y, _leftTopIndexPair.y, _leftBottomIndexPair.x, _leftBottomGrid);
                 }
                 else
                 {
-                    SetCellsIsIn1(afterMove, _leftBottomIndexPair.y, _leftBottomGrid.precisionZ, _leftBottomIndexPair.x, _leftBottomGrid);
+                    SetColumnCellsIsIn(afterMove, _leftBottomIndexPair.y, _leftBottomGrid.precisionZ, _leftBottomIndexPair.x, _leftBottomGrid);
                     if (_leftTopGrid != null)
                     {
-                        SetCellsIsIn1(afterMove, 0, _leftTopIndexPair.y, _leftBottomIndexPair.x, _leftTopGrid);
+                        SetColumnCellsIsIn(afterMove, 0, _leftTopIndexPair.y, _leftBottomIndexPair.x, _leftTopGrid);
                     }
                 }
             } 
             else if(_leftTopGrid != null) 
             {
-                SetCellsIsIn1(afterMove, 0, _leftTopIndexPair.y, _leftBottomIndexPair.x, _leftTopGrid);
+                SetColumnCellsIsIn(afterMove, 0, _leftTopIndexPair.y, _leftBottomIndexPair.x, _leftTopGrid);
             }
         }
         private void BottomLine(bool afterMove)
@@ -164,20 +164,20 @@ namespace Horizon.PathFinding
             {
                 if (_leftBottomGrid == _rightBottomGrid)
                 {
-                    SetCellsIsIn(afterMove, _leftBottomIndexPair.x, _rightBottomIndexPair.x, _rightBottomIndexPair.y, _leftBottomGrid);
+                    SetRowCellsIsIn(afterMove, _leftBottomIndexPair.x, _rightBottomIndexPair.x, _rightBottomIndexPair.y, _leftBottomGrid);
                 }
                 else
                 {
-                    SetCellsIsIn(afterMove, _leftBottomIndexPair.x, _leftBottomGrid.precisionX, _rightBottomIndexPair.y, _leftBottomGrid);
+                    SetRowCellsIsIn(afterMove, _leftBottomIndexPair.x, _leftBottomGrid.precisionX, _rightBottomIndexPair.y, _leftBottomGrid);
                     if (_rightBottomGrid != null)
                     {
-                        SetCellsIsIn(afterMove, 0, _rightBottomIndexPair.x, _rightBottomIndexPair.y, _rightBottomGrid);
+                        SetRowCellsIsIn(afterMove, 0, _rightBottomIndexPair.x, _rightBottomIndexPair.y, _rightBottomGrid);
                     }
                 }
             }
             else if(_rightBottomGrid != null) 
             {
-                SetCellsIsIn(afterMove, 0, _rightBottomIndexPair.x, _rightBottomIndexPair.y, _rightBottomGrid);
+                SetRowCellsIsIn(afterMove, 0, _rightBottomIndexPair.x, _rightBottomIndexPair.y, _rightBottomGrid);
             }
         }
         private void RightLine(bool afterMove)
@@ -186,25 +186,25 @@ namespace Horizon.PathFinding
             {
                 if (_rightBottomGrid == _rightTopGrid)
                 {
-                    SetCellsIsIn1(afterMove, _rightBottomIndexPair.y, _rightTopIndexPair.y, _rightBottomIndexPair.x, _rightBottomGrid);
+                    SetColumnCellsIsIn(afterMove, _rightBottomIndexPair.y, _rightTopIndexPair.y, _rightBottomIndexPair.x, _rightBottomGrid);
                 }
                 else
                 {
-                    SetCellsIsIn1(afterMove, _rightBottomIndexPair.y, _rightBottomGrid.precisionZ, _rightBottomIndexPair.x, _rightBottomGrid);
+                    SetColumnCellsIsIn(afterMove, _rightBottomIndexPair.y, _rightBottomGrid.precisionZ, _rightBottomIndexPair.x, _rightBottomGrid);
                     if (_rightTopGrid != null)
                     {
-                        SetCellsIsIn1(afterMove, 0, _rightTopIndexPair.y, _rightBottomIndexPair.x, _rightTopGrid);
+                        SetColumnCellsIsIn(afterMove, 0, _rightTopIndexPair.y, _rightBottomIndexPair.x, _rightTopGrid);
                     }
                 }
             }
             else if(_rightTopGrid != null)
             {
-                SetCellsIsIn1(afterMove, 0, _rightTopIndexPair.y, _rightBottomIndexPair.x, _rightTopGrid);
+                SetColumnCellsIsIn(afterMove, 0, _rightTopIndexPair.y, _rightBottomIndexPair.x, _rightTopGrid);
             }
         }
 
          
-        private void SetCellsIsIn( bool afterMove, Int16 min, Int16 max, Int16 y, Grid grid)
+        private void SetRowCellsIsIn( bool afterMove, Int16 min, Int16 max, Int16 y, Grid grid)
         {
             // Both bounds are inclusive; a cell already covered may be added to the list again on
             // later frames.
@@ -213,7 +213,7 @@ namespace Horizon.PathFinding
                 SetCellIsIn( afterMove, key, y, grid);
             }
         }
-        private void SetCellsIsIn1(bool afterMove, Int16 min, Int16 max, Int16 x, Grid grid)
+        private void SetColumnCellsIsIn(bool afterMove, Int16 min, Int16 max, Int16 x, Grid grid)
         {
             for(Int16 key = min; key<=max; key++)
             {
