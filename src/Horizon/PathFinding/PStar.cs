@@ -25,37 +25,37 @@ namespace Horizon.PathFinding
             _openList.Add(fromPortal);
             fromPortal.isInOpenList = true;
             
-            Portal lastPortal = null;
+            Portal currentPortal = null;
             while (_openList.Count != 0)
             {
-                lastPortal = _openList[0];
+                currentPortal = _openList[0];
                 // A type 1 or free head is expanded; an occupied real head is closed unexpanded.
-                if ((lastPortal.type == 1 || !lastPortal.isIn))
+                if ((currentPortal.type == 1 || !currentPortal.isIn))
                 {
                     _openList.RemoveAt(0);
 
-                    _closeList.Add(lastPortal);
-                    lastPortal.isInCloseList = true;
+                    _closeList.Add(currentPortal);
+                    currentPortal.isInCloseList = true;
 
-                    int count = lastPortal.neighbors.Count;
+                    int count = currentPortal.neighbors.Count;
                     for (int i = 0; i < count; i++)
                     {
-                        Portal neighbor = lastPortal.neighbors[i];
+                        Portal neighbor = currentPortal.neighbors[i];
                         if (!neighbor.isIn)
                         {
-                            DealWithNeighbor(lastPortal, neighbor);
+                            DealWithNeighbor(currentPortal, neighbor);
                         }
                     }
 
                     // Temporary links are followed only toward the two endpoints of this search,
                     // so temporary portals never become routes between unrelated portals.
-                    int count1 = lastPortal.tempNeighbors.Count;
-                    for (int i = 0; i < count1; i++)
+                    int tempCount = currentPortal.tempNeighbors.Count;
+                    for (int i = 0; i < tempCount; i++)
                     {
-                        Portal neighbor = lastPortal.tempNeighbors[i];
+                        Portal neighbor = currentPortal.tempNeighbors[i];
                         if (neighbor == toPortal || neighbor == fromPortal)
                         {
-                            DealWithNeighbor(lastPortal, neighbor);
+                            DealWithNeighbor(currentPortal, neighbor);
                         }
 
                     }
@@ -63,7 +63,7 @@ namespace Horizon.PathFinding
                 else
                 {
                     _openList.RemoveAt(0);
-                    _closeList.Add(lastPortal);
+                    _closeList.Add(currentPortal);
                 }
             }
 
@@ -100,7 +100,7 @@ namespace Horizon.PathFinding
                     neighbor.parent = currentPortal;
                     if (_openList.Remove(neighbor))
                     {
-                        AddCellIntoOpenList(neighbor);
+                        AddPortalIntoOpenList(neighbor);
                     }
                 }
             }
@@ -109,7 +109,7 @@ namespace Horizon.PathFinding
                 neighbor.distance = value;
                 neighbor.parent = currentPortal;
 
-                AddCellIntoOpenList(neighbor);
+                AddPortalIntoOpenList(neighbor);
                 neighbor.isInOpenList = true;
             }
         }
@@ -118,7 +118,7 @@ namespace Horizon.PathFinding
         /// Binary insert keeping the list ascending by distance. For distances [1,3,5] and 4:
         /// middle settles left at 2, giving [1,3,4,5].
         /// </summary>
-        private void AddCellIntoOpenList(Portal portal)
+        private void AddPortalIntoOpenList(Portal portal)
         {
             portal.isInOpenList = true;
             int right = _openList.Count - 1;
