@@ -16,7 +16,7 @@ namespace Horizon.PathFinding
         {
         }
 
-		public void Calculate(List<Cell> path, IPathListener PathCallback)
+		public void Calculate(List<Cell> path, IPathListener pathListener)
 		{
 			try {
                 cellDraw.Clear();
@@ -24,57 +24,57 @@ namespace Horizon.PathFinding
 				Vector3 endPoint = path [path.Count - 1].positionInWorld;
 
 				int currentIndex = 0;
-				int tempIndex = 0;
+				int reachedIndex = 0;
 				int endIndex = path.Count - 1;
-				// The first probe is the middle of the path; for 9 cells (endIndex 8) lastIndex
+				// The first probe is the middle of the path; for 9 cells (endIndex 8) probeIndex
 				// starts at 4.
-				int lastIndex = endIndex / 2;
+				int probeIndex = endIndex / 2;
 				Vector3 currentStart = startPoint;
 
 				pathData = PathData.Create ();
 				while (currentIndex <= path.Count - 1) {
 					canMoveList.Clear ();
 					cantMoveList.Clear ();
-					while (tempIndex <= endIndex) {
+					while (reachedIndex <= endIndex) {
 						// When the probe is directly after the current cell it is accepted without
 						// a line test, since adjacent cells are assumed reachable.
-						if (currentIndex == lastIndex - 1) {
-							tempIndex = lastIndex;
-							canMoveList.Add (tempIndex);
+						if (currentIndex == probeIndex - 1) {
+							reachedIndex = probeIndex;
+							canMoveList.Add (reachedIndex);
 
 						} else {
-							Vector3 lastPoint ;
+							Vector3 probePoint ;
 							// The last cell is probed at the exact end point rather than its cell
 							// centre.
-							if (lastIndex == path.Count - 1) {
-								lastPoint = endPoint;
+							if (probeIndex == path.Count - 1) {
+								probePoint = endPoint;
 							}
 							else {
-								lastPoint = path [lastIndex].GetCellWorldPosition ();
+								probePoint = path [probeIndex].GetCellWorldPosition ();
 							}
-							if (MoveDirectly (currentStart, lastPoint, path [currentIndex], path [lastIndex])) {
-								tempIndex = lastIndex;
-								canMoveList.Add (lastIndex);
+							if (MoveDirectly (currentStart, probePoint, path [currentIndex], path [probeIndex])) {
+								reachedIndex = probeIndex;
+								canMoveList.Add (probeIndex);
 							} else {
 								// A failed probe narrows the upper bound, so later probes only
 								// search below it.
-								endIndex = lastIndex;
-								cantMoveList.Add (lastIndex);
+								endIndex = probeIndex;
+								cantMoveList.Add (probeIndex);
 							}
 						}
 
-						if (tempIndex == endIndex) {
+						if (reachedIndex == endIndex) {
 							break;
 						}
 						// When reachable and blocked indices are adjacent, the search stops unless
 						// the upper bound has not yet been tested, in which case it is probed
 						// next.
-						if (tempIndex == endIndex - 1) {
-							if (canMoveList.Contains (tempIndex)) {
+						if (reachedIndex == endIndex - 1) {
+							if (canMoveList.Contains (reachedIndex)) {
 								if (cantMoveList.Contains (endIndex)) {
 									break;
 								} else {
-									lastIndex = endIndex;
+									probeIndex = endIndex;
 									continue;
 
 								}
@@ -82,28 +82,28 @@ namespace Horizon.PathFinding
 								break;
 							}
 						}
-						lastIndex = (tempIndex + endIndex) / 2;
+						probeIndex = (reachedIndex + endIndex) / 2;
 
 					}
 
 					// Each accepted index becomes a waypoint; reaching the last cell adds the end
 					// point and ends the walk.
-					if (tempIndex != path.Count - 1) {
-                        cellDraw.Add(path[tempIndex]);
-						pathData.path.Add (path [tempIndex].GetCellWorldPosition ());
+					if (reachedIndex != path.Count - 1) {
+                        cellDraw.Add(path[reachedIndex]);
+						pathData.path.Add (path [reachedIndex].GetCellWorldPosition ());
 					} else {
 						pathData.path.Add (endPoint);
 						break;
 					}
-					currentIndex = tempIndex;
+					currentIndex = reachedIndex;
 					endIndex = path.Count - 1;
-					lastIndex = (tempIndex + endIndex) / 2;
-					currentStart = path [tempIndex].GetCellWorldPosition ();
+					probeIndex = (reachedIndex + endIndex) / 2;
+					currentStart = path [reachedIndex].GetCellWorldPosition ();
 
 
 				}
-				if (PathCallback != null) {
-					PathCallback.OnPathCallback (pathData);
+				if (pathListener != null) {
+					pathListener.OnPathCallback (pathData);
 				}
 				else {
 					Debug.LogError ("smooth pathcallback is null");
@@ -120,13 +120,13 @@ namespace Horizon.PathFinding
 		/// </summary>
 		/// <param name="fromPosition">起始点</param>
 		/// <param name="toPosition">目的点</param>
-		/// <param name="formCell">起始格子</param>
+		/// <param name="fromCell">起始格子</param>
 		/// <param name="toCell">到达格子</param>
-		public bool CanMoveDirectly(Vector3 fromPosition, Vector3 toPosition, Cell formCell, Cell toCell)
+		public bool CanMoveDirectly(Vector3 fromPosition, Vector3 toPosition, Cell fromCell, Cell toCell)
 		{
 			try 
 			{
-				Cell currentCell = formCell;
+				Cell currentCell = fromCell;
 				byte lastSide = 0;
 				while(currentCell != toCell)
 				{
