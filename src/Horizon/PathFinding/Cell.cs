@@ -60,24 +60,24 @@ namespace Horizon.PathFinding
             _leftTopHight = parent.height;
             _rightTopHight = parent.height;
 
-            if(_cellData.hightDic.ContainsKey((short)0))
+            if(_cellData.hightDic.ContainsKey(0))
             {
-                _leftBottomHight =  _cellData.hightDic[(short)0];
+                _leftBottomHight =  _cellData.hightDic[0];
             }
-            short key1 = (short)(parent.cellPrecision * (parent.cellPrecision - 1));
-            if( _cellData.hightDic.ContainsKey(key1))
+            short rightBottomKey = (short)(parent.cellPrecision * (parent.cellPrecision - 1));
+            if( _cellData.hightDic.ContainsKey(rightBottomKey))
             {
-                _rightBottomHight = _cellData.hightDic[key1];
+                _rightBottomHight = _cellData.hightDic[rightBottomKey];
             }
-            short key2 = (short)(parent.cellPrecision - 1);
-            if( _cellData.hightDic.ContainsKey(key2))
+            short leftTopKey = (short)(parent.cellPrecision - 1);
+            if( _cellData.hightDic.ContainsKey(leftTopKey))
             {
-                _leftTopHight = _cellData.hightDic[key2];
+                _leftTopHight = _cellData.hightDic[leftTopKey];
             }
-            short key3 = (short)(parent.cellPrecision * parent.cellPrecision - 1);
-            if( _cellData.hightDic.ContainsKey(key3))
+            short rightTopKey = (short)(parent.cellPrecision * parent.cellPrecision - 1);
+            if( _cellData.hightDic.ContainsKey(rightTopKey))
             {
-                _rightTopHight = _cellData.hightDic[key3];
+                _rightTopHight = _cellData.hightDic[rightTopKey];
             }
         }
         /// <summary>
@@ -147,12 +147,12 @@ namespace Horizon.PathFinding
         }
 
         /// <summary>
-        /// The flag is inverted: false opens the side, true closes it.
+        /// Opens the side, or closes it when isClosed is true.
         /// </summary>
-        public void SetNeighbors(byte side, bool isNeighbor = false)
+        public void SetNeighbors(byte side, bool isClosed = false)
         {
            
-            if(!isNeighbor)
+            if(!isClosed)
             {
                 _cellData.neighbors |= side;
             }
@@ -242,10 +242,10 @@ namespace Horizon.PathFinding
             }
             // Sub-cell sample key, e.g. precision 4 with (2,1) gives 9; missing samples fall back
             // to the grid height.
-            Int16 formationKey = (Int16)(indexX * _parentGrid.cellPrecision + indexY);
-            if (indexY < _parentGrid.cellPrecision && _cellData.hightDic.ContainsKey(formationKey))
+            Int16 sampleKey = (Int16)(indexX * _parentGrid.cellPrecision + indexY);
+            if (indexY < _parentGrid.cellPrecision && _cellData.hightDic.ContainsKey(sampleKey))
             {
-                return _cellData.hightDic[formationKey];
+                return _cellData.hightDic[sampleKey];
             }
             return _parentGrid.height;
         }
