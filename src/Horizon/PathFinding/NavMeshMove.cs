@@ -21,7 +21,7 @@ namespace Horizon.PathFinding{
 
         public Action<bool> EndMoveHandler;
         protected float _thinkTime = 0.1f;
-        protected float _directionTimp = 1f;
+        protected float _directionTime = 1f;
         protected Cell _nextDesCell;
         protected Cell _currentCell;
         protected ObjectState _objectState;
@@ -376,9 +376,9 @@ namespace Horizon.PathFinding{
         }
 
         void CalDirection(float deltaTime) {
-            // The direction is recomputed only about once per second (_directionTimp), so a mover
+            // The direction is recomputed only about once per second (_directionTime), so a mover
             // can overshoot between refreshes.
-            if (_directionTimp < _directionTemp) {
+            if (_directionTime < _directionTemp) {
                 _directionTemp = 0;
                 GetDirection();
             }
@@ -390,9 +390,9 @@ namespace Horizon.PathFinding{
             Vector3 temp = _des - position;
             // Flattened so that direction is horizontal only. Height comes from the cells instead.
             temp.y = 0;
-            Vector3 temp1 = temp.Normal();
-            _direction.Clone(temp1);
-            temp1.Clear();
+            Vector3 normal = temp.Normal();
+            _direction.Clone(normal);
+            normal.Clear();
             temp.Clear();
         }
 
