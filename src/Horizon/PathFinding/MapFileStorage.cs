@@ -96,7 +96,6 @@ namespace Horizon.PathFinding{
             // The whole file is read into memory at once. The cast to int limits files to about 2
             // GB.
             byte[] buffer = read.ReadBytes((int)fileLength);
-            DateTime startDateTime = DateTime.Now;
 
             ByteBuffer byteBuffer = ByteBuffer.Wrap(buffer);
             gridData.id = byteBuffer.GetShort();
@@ -112,9 +111,6 @@ namespace Horizon.PathFinding{
             gridData.heightTop = byteBuffer.GetFloat();
             gridData.heightBottom = byteBuffer.GetFloat();
             int length = byteBuffer.GetInt();
-            // The timing spans are measured but never used for anything.
-            TimeSpan span = DateTime.Now - startDateTime;
-            startDateTime = DateTime.Now;
 
             for (int i = 0; i < length; i++) {
                 CellData cellData = new CellData();
@@ -133,9 +129,6 @@ namespace Horizon.PathFinding{
                 gridData.cellList.Add(cellData);
             }
 
-            span = DateTime.Now - startDateTime;
-            startDateTime = DateTime.Now;
-
             read.Close();
             byteBuffer.Close();
             stream.Close();
@@ -145,22 +138,22 @@ namespace Horizon.PathFinding{
         /// <summary>
         /// Layout: int id, short portal count, then per portal an int id and three floats.
         /// </summary>
-        public static void SavePortalLineData(PortalMeshData portalLineData) {
+        public static void SavePortalLineData(PortalMeshData portalMeshData) {
             string directoryPath = Path.Combine(Application.dataPath, "pathdata/portal/");
             if (!Directory.Exists(directoryPath)) {
                 Directory.CreateDirectory(directoryPath);
             }
 
-            string path = directoryPath + portalLineData.id + ".Info";
+            string path = directoryPath + portalMeshData.id + ".Info";
             FileStream stream = new FileStream(path, FileMode.Create);
             ByteBuffer byteBuffer = ByteBuffer.Allocate(1024 * 1024);
-            byteBuffer.putInt(portalLineData.id);
+            byteBuffer.putInt(portalMeshData.id);
             // The count is narrowed to a short, so more than 32767 portals would wrap. The loop
             // then also writes only the wrapped number.
-            short size = (short)portalLineData.portalDataList.Count;
+            short size = (short)portalMeshData.portalDataList.Count;
             byteBuffer.putShort(size);
             for (int i = 0; i < size; ++i) {
-                PortalData portalData = portalLineData.portalDataList[i];
+                PortalData portalData = portalMeshData.portalDataList[i];
                 byteBuffer.putInt(portalData.id);
                 byteBuffer.putFloat(portalData.position.x);
                 byteBuffer.putFloat(portalData.position.y);
@@ -194,8 +187,8 @@ namespace Horizon.PathFinding{
             var fileLength = fileInfo.Length;
             byte[] buffer = read.ReadBytes((int)fileLength);
             ByteBuffer byteBuffer = ByteBuffer.Wrap(buffer);
-            PortalMeshData portalLineData = new PortalMeshData();
-            portalLineData.id = byteBuffer.GetInt();
+            PortalMeshData portalMeshData = new PortalMeshData();
+            portalMeshData.id = byteBuffer.GetInt();
             short size = byteBuffer.GetShort();
             for (short i = 0; i < size; ++i) {
                 PortalData portalData = new PortalData();
@@ -204,14 +197,14 @@ namespace Horizon.PathFinding{
                 portalData.position.x = byteBuffer.GetFloat();
                 portalData.position.y = byteBuffer.GetFloat();
                 portalData.position.z = byteBuffer.GetFloat();
-                portalLineData.portalDataList.Add(portalData);
+                portalMeshData.portalDataList.Add(portalData);
             }
 
             read.Close();
             // This reader calls Clear on the buffer where the grid reader calls Close.
             byteBuffer.Clear();
             stream.Close();
-            return portalLineData;
+            return portalMeshData;
         }
 
         /// <summary>
