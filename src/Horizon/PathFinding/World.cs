@@ -50,9 +50,9 @@ namespace Horizon.PathFinding
             SetGrid(grid);
         }
 
-        public void InitPortalMesh(int portalLineid)
+        public void InitPortalMesh(int portalMeshID)
         {
-            PortalMeshData portalMeshData =MapFileStorage.ReadPortalLineData(portalLineid);
+            PortalMeshData portalMeshData =MapFileStorage.ReadPortalLineData(portalMeshID);
 
             PortalMesh portalMesh = new PortalMesh();
             for (int i=0;i< portalMeshData.portalDataList.Count; i++)
@@ -304,10 +304,10 @@ namespace Horizon.PathFinding
 			for(int i=0;i<division;i++)
 			{
 				v=Vector3.Lerp(pos1,pos2,i/(float)division);
-				Grid temp=GetGrid(v);
-		        if(temp != null)
+				Grid grid=GetGrid(v);
+		        if(grid != null)
 		        {
-		           Cell cell=temp.GetCell(v);
+		           Cell cell=grid.GetCell(v);
 		           if(cell != null)
 		           {
 		             if(cell.IsBlocked())
