@@ -7,7 +7,7 @@ public class DynimicBlocks : MonoBehaviour {
 
    public int  dynimicBlockID;
 
-   private DynamicBlock dynimickBlock;
+   private DynamicBlock dynamicBlock;
 
    public float halfLength;
    public float halfWidth;
@@ -29,14 +29,14 @@ public class DynimicBlocks : MonoBehaviour {
    IEnumerator StartCor()
     {
         yield return 0;
-        dynimickBlock = new DynamicBlock();
+        dynamicBlock = new DynamicBlock();
 
         BlockData data = new BlockData();
         data.id = dynimicBlockID;
         data.position = new Vector3(transform.position.x,transform.position.y,transform.position.z);
         data.halfWidth = halfWidth;
         data.halfLength = halfLength;
-        dynimickBlock.Init(data);
+        dynamicBlock.Init(data);
 
 
         Vector3 p1 = Vector3.Create();
@@ -51,18 +51,18 @@ public class DynimicBlocks : MonoBehaviour {
 
         // The block uses the two marker transforms as the ends of its motion; their world
         // positions are copied when it starts.
-        dynimickBlock.InitPos(p1, p2);
+        dynamicBlock.InitPos(p1, p2);
 
-        World.GetInstance().AddBlock(dynimickBlock);
+        World.GetInstance().AddBlock(dynamicBlock);
     }
 	
 	// Update is called once per frame
 	void Update () {
 
-        if (dynimickBlock != null)
+        if (dynamicBlock != null)
         {
             // The block's own Update moves it, and the transform follows the position it returns.
-            Vector3 p=dynimickBlock.Update(Time.deltaTime);
+            Vector3 p=dynamicBlock.Update(Time.deltaTime);
 
             transform.position = new UnityEngine.Vector3(p.x,p.y,p.z);
         }
