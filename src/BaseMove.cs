@@ -125,8 +125,8 @@ public class BaseMove : MonoBehaviour {
             Physics.Raycast(ray, out hit, 300);
             // Only a hit on the Terrain layer starts a move; the raycast reaches at most 300
             // units.
-            int terrianLayer = LayerMask.NameToLayer("Terrain");
-            if (hit.transform != null && hit.transform.gameObject.layer == terrianLayer)
+            int terrainLayer = LayerMask.NameToLayer("Terrain");
+            if (hit.transform != null && hit.transform.gameObject.layer == terrainLayer)
             {
                 _v.x = hit.point.x;
                 _v.y = hit.point.y;

@@ -16,8 +16,8 @@ public class PortalDrawArea : MonoBehaviour {
         // Casts down from 10 units above and rests the marker 0.2 above the terrain, so it follows
         // the ground while being edited.
         Ray ray = new Ray(transform.position+new UnityEngine.Vector3 (0, 10, 0), UnityEngine.Vector3.down);
-        int terrianLayer = 1<<LayerMask.NameToLayer("Terrain");
-        if (Physics.Raycast(ray, out hit,300,terrianLayer))
+        int terrainLayer = 1<<LayerMask.NameToLayer("Terrain");
+        if (Physics.Raycast(ray, out hit,300,terrainLayer))
         {
            transform.position= hit.point+new UnityEngine.Vector3(0,0.2f,0);
         }

@@ -77,8 +77,8 @@ public class RandomPath : MonoBehaviour {
 
         RaycastHit hit;
         Ray ray = new Ray(tf.position, UnityEngine.Vector3.down);
-        int terrianLayer = 1 << LayerMask.NameToLayer("Terrain");
-        if (Physics.Raycast(ray, out hit,300,terrianLayer))
+        int terrainLayer = 1 << LayerMask.NameToLayer("Terrain");
+        if (Physics.Raycast(ray, out hit,300,terrainLayer))
         {
             Vector3 v=new Vector3(hit.point.x, hit.point.y, hit.point.z);
             SetPoint(random, v);
