@@ -87,30 +87,30 @@ public class MoveTest : MonoBehaviour,IPathListener
 
     private void UseKey()
     {
-        bool _isPut = false;
+        bool isPut = false;
 
         if (Input.GetKey(KeyCode.LeftArrow))
         {
-            _isPut = true;
+            isPut = true;
             transform.position += new Vector3(-2, 0, 0) * Time.deltaTime;
         }
         else if (Input.GetKey(KeyCode.RightArrow))
         {
-            _isPut = true;
+            isPut = true;
             transform.position += new Vector3(2, 0, 0) * Time.deltaTime;
         }
         else if (Input.GetKey(KeyCode.UpArrow))
         {
-            _isPut = true;
+            isPut = true;
             transform.position += new Vector3(0, 0, 2) * Time.deltaTime;
         }
         else if (Input.GetKey(KeyCode.DownArrow))
         {
-            _isPut = true;
+            isPut = true;
             transform.position += new Vector3(0, 0, -2) * Time.deltaTime;
         }
 
-        if (_isPut)
+        if (isPut)
         {
             Horizon.PathFinding.Vector3 pos = new Horizon.PathFinding.Vector3(transform.position.x, transform.position.y, transform.position.z);
             Grid grid = World.GetInstance().GetGrid(pos);
@@ -138,8 +138,8 @@ public class MoveTest : MonoBehaviour,IPathListener
         Ray ray = Camera.main.ScreenPointToRay(Input.mousePosition);
         //射线投射
         Physics.Raycast(ray, out hit, 300);
-        int terrianLayer = LayerMask.NameToLayer("Terrain");
-        if (hit.transform != null && hit.transform.gameObject.layer == terrianLayer)
+        int terrainLayer = LayerMask.NameToLayer("Terrain");
+        if (hit.transform != null && hit.transform.gameObject.layer == terrainLayer)
         {
             if (mouseGO != null)
             {
@@ -212,7 +212,6 @@ public class MoveTest : MonoBehaviour,IPathListener
 			// Off the grid, or off a cell, this heads for the target at the next point's height;
 			// the 2.9-unit offset is eased by speed * deltaTime.
 			Vector3 v = transform.position + (toPosition - transform.position).normalized * 2.9f;
-			v = new Vector3(v.x, v.y, v.z);
 			transform.position = Vector3.Lerp(transform.position, v, speed * Time.deltaTime);
 		}
 	
@@ -223,7 +222,6 @@ public class MoveTest : MonoBehaviour,IPathListener
             {
                 toPosition.y = nextY;
                 Vector3 v = transform.position + (toPosition - transform.position).normalized * 2.9f;
-                v = new Vector3(v.x, v.y, v.z);
                 transform.position = Vector3.Lerp(transform.position, v, speed * Time.deltaTime);
             }
             else
