@@ -86,7 +86,6 @@ namespace Horizon.PathFinding
         /// </summary>
         public void Clear(){
             _cellData.hightDic.Clear();
-            _cellData.hightDic.Clear();
             _cellData = null;
             _oppositeSide.Clear();
             _neighbors.Clear();
